@@ -1,6 +1,7 @@
 using System;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers;
+using DocumentTracking = ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTracking.Handlers.DocumentTracking;
 using System.Runtime.InteropServices;
 using System.Reflection;
 using System.IO;

@@ -1,0 +1,102 @@
+// Stand-in for the host's plug-in SDK: the plug-in attribute, the service registry and the
+// small container behind it, and the loader that plays the host's part.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace Finkit.ManicTime.Shared.Plugins
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public class PluginAttribute : Attribute
+    {
+    }
+
+    public interface IServiceRegistry
+    {
+        void RegisterInstance<T>(T instance);
+
+        void RegisterInstance<T>();
+    }
+
+    /// <summary>
+    /// Keeps registered instances by type; builds a class by its widest public constructor from
+    /// what is registered.
+    /// </summary>
+    public class Container : IServiceRegistry
+    {
+        private readonly Dictionary<Type, List<Func<object>>> _registrations = new Dictionary<Type, List<Func<object>>>();
+
+        public event Action<string> Registered = delegate { };
+
+        public void RegisterInstance<T>(T instance) => Add(typeof(T), () => instance, instance?.GetType().FullName);
+
+        public void RegisterInstance<T>()
+        {
+            var instance = new Lazy<object>(() => Build(typeof(T)));
+            Add(typeof(T), () => instance.Value, typeof(T).FullName);
+        }
+
+        private void Add(Type type, Func<object> get, string what)
+        {
+            if (!_registrations.TryGetValue(type, out var list))
+                _registrations[type] = list = new List<Func<object>>();
+            list.Add(get);
+            Registered($"service {type.Name}: {what}");
+        }
+
+        public IEnumerable<T> GetAllInstances<T>() =>
+            _registrations.TryGetValue(typeof(T), out var list) ? list.Select(get => (T)get()).ToArray() : Array.Empty<T>();
+
+        public T GetInstance<T>() => (T)GetInstance(typeof(T));
+
+        public object GetInstance(Type type) =>
+            _registrations.TryGetValue(type, out var list) ? list[list.Count - 1]() : Build(type);
+
+        public T Build<T>() => (T)Build(typeof(T));
+
+        public object Build(Type type)
+        {
+            var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
+                ?? throw new InvalidOperationException($"{type.FullName} has no public constructor.");
+            var arguments = constructor.GetParameters().Select(p => _registrations.TryGetValue(p.ParameterType, out var list)
+                ? list[list.Count - 1]()
+                : throw new InvalidOperationException($"{type.FullName} needs {p.ParameterType.FullName}, which nothing has registered.")).ToArray();
+            return constructor.Invoke(arguments);
+        }
+    }
+
+    /// <summary>
+    /// Plays the host: finds the [Plugin] classes of the given assemblies and constructs each
+    /// through the container.
+    /// </summary>
+    public class PluginHost
+    {
+        public Container Container { get; } = new Container();
+
+        public PluginHost()
+        {
+            Container.RegisterInstance<IServiceRegistry>(Container);
+        }
+
+        public IEnumerable<Type> Load(IEnumerable<Assembly> assemblies, Action<Type, string> registered = null)
+        {
+            var loaded = new List<Type>();
+            foreach (var type in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+            {
+                Action<string> onRegistered = what => registered?.Invoke(type, what);
+                Container.Registered += onRegistered;
+                try
+                {
+                    Container.Build(type);
+                    loaded.Add(type);
+                }
+                finally
+                {
+                    Container.Registered -= onRegistered;
+                }
+            }
+            return loaded;
+        }
+    }
+}
