@@ -5,6 +5,7 @@ using System;
 using System.Dynamic;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Runtime.InteropServices;
 
 namespace Finkit.ManicTime.Common.Win32.COM
@@ -19,10 +20,18 @@ namespace Finkit.ManicTime.Common.Win32.COM
                 .FirstOrDefault(t => t.GetCustomAttribute<ProgIdAttribute>()?.Value == progId);
             if (type == null)
                 throw new COMException($"Operation unavailable: no running application is registered as {progId}.", MK_E_UNAVAILABLE);
-            return Activator.CreateInstance(type);
+            try
+            {
+                return Activator.CreateInstance(type);
+            }
+            catch (TargetInvocationException e) when (e.InnerException != null)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                throw;
+            }
         }
 
-        private static Type[] LoadableTypes(Assembly assembly)
+        internal static Type[] LoadableTypes(Assembly assembly)
         {
             try
             {
@@ -52,20 +61,34 @@ namespace Finkit.ManicTime.Common.Win32.COM
 
             public override bool TryGetMember(GetMemberBinder binder, out object result)
             {
-                result = _target.GetType().InvokeMember(binder.Name, Members | BindingFlags.GetProperty, null, _target, null);
+                result = Invoke(binder.Name, BindingFlags.GetProperty, null);
                 return true;
             }
 
             public override bool TrySetMember(SetMemberBinder binder, object value)
             {
-                _target.GetType().InvokeMember(binder.Name, Members | BindingFlags.SetProperty, null, _target, new[] { value });
+                Invoke(binder.Name, BindingFlags.SetProperty, new[] { value });
                 return true;
             }
 
             public override bool TryInvokeMember(InvokeMemberBinder binder, object[] args, out object result)
             {
-                result = _target.GetType().InvokeMember(binder.Name, Members | BindingFlags.InvokeMethod, null, _target, args);
+                result = Invoke(binder.Name, BindingFlags.InvokeMethod, args);
                 return true;
+            }
+
+            /// <summary>A member's own exception reaches the caller unwrapped, as a COM call's does.</summary>
+            private object Invoke(string name, BindingFlags access, object[] args)
+            {
+                try
+                {
+                    return _target.GetType().InvokeMember(name, Members | access, null, _target, args);
+                }
+                catch (TargetInvocationException e) when (e.InnerException != null)
+                {
+                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    throw;
+                }
             }
         }
     }

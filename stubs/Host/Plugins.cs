@@ -3,13 +3,45 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
 using System.Reflection;
+using Finkit.ManicTime.Client.ActivityTimelines;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.Ioc;
+using Finkit.ManicTime.Shared.ObjectBuilding;
+
+namespace Finkit.ManicTime.Shared.Ioc
+{
+    public interface IServiceLocator
+    {
+        T GetInstance<T>();
+    }
+}
+
+namespace Finkit.ManicTime.Shared.ObjectBuilding
+{
+    public interface IObjectBuilder
+    {
+        T Build<T>();
+    }
+}
 
 namespace Finkit.ManicTime.Shared.Plugins
 {
     [AttributeUsage(AttributeTargets.Class)]
     public class PluginAttribute : Attribute
     {
+    }
+
+    /// <summary>What the host hands one plug-in: its name and its own content folder.</summary>
+    public class PluginContext
+    {
+        public string Spec { get; set; }
+
+        public string ContentDir { get; set; }
     }
 
     public interface IServiceRegistry
@@ -23,7 +55,7 @@ namespace Finkit.ManicTime.Shared.Plugins
     /// Keeps registered instances by type; builds a class by its widest public constructor from
     /// what is registered.
     /// </summary>
-    public class Container : IServiceRegistry
+    public class Container : IServiceRegistry, IServiceLocator, IObjectBuilder
     {
         private readonly Dictionary<Type, List<Func<object>>> _registrations = new Dictionary<Type, List<Func<object>>>();
 
@@ -74,26 +106,53 @@ namespace Finkit.ManicTime.Shared.Plugins
     {
         public Container Container { get; } = new Container();
 
+        public Registries Registries { get; } = new Registries();
+
+        public GlobalAppSettings Settings { get; } = new GlobalAppSettings();
+
+        /// <summary>Each plug-in's content folder is a folder of this one named after its assembly.</summary>
+        public string ContentRoot { get; set; } = Path.Combine(AppContext.BaseDirectory, "content");
+
         public PluginHost()
         {
             Container.RegisterInstance<IServiceRegistry>(Container);
+            Container.RegisterInstance<IServiceLocator>(Container);
+            Container.RegisterInstance<IObjectBuilder>(Container);
+            Container.RegisterInstance<ITranslator>(new Translator());
+            Container.RegisterInstance<ITimelineTypeRegistry>(Registries);
+            Container.RegisterInstance<ISourceTypeRegistry>(Registries);
+            Container.RegisterInstance<ITimelineFactory>(Registries);
+            Container.RegisterInstance<ITimelineEntityFactory>(Registries);
+            Container.RegisterInstance(Settings);
         }
 
         public IEnumerable<Type> Load(IEnumerable<Assembly> assemblies, Action<Type, string> registered = null)
         {
             var loaded = new List<Type>();
-            foreach (var type in assemblies.SelectMany(a => a.GetTypes()).Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
+            foreach (var type in assemblies.SelectMany(Finkit.ManicTime.Common.Win32.COM.MarshalEx.LoadableTypes).Where(t => t.GetCustomAttribute<PluginAttribute>() != null))
             {
                 Action<string> onRegistered = what => registered?.Invoke(type, what);
+                var name = type.Assembly.GetName().Name;
+                Container.RegisterInstance(new PluginContext { Spec = name, ContentDir = Path.Combine(ContentRoot, name) });
                 Container.Registered += onRegistered;
+                Registries.Registered += onRegistered;
                 try
                 {
                     Container.Build(type);
                     loaded.Add(type);
                 }
+                catch (TargetInvocationException e)
+                {
+                    Logging.ApplicationLog.WriteError(e.InnerException);
+                }
+                catch (InvalidOperationException e)
+                {
+                    Logging.ApplicationLog.WriteError(e);
+                }
                 finally
                 {
                     Container.Registered -= onRegistered;
+                    Registries.Registered -= onRegistered;
                 }
             }
             return loaded;

@@ -205,8 +205,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         OutlookCalendarTimeline timeline;
         if (this.State.EditedTimeline == null)
         {
-          timeline = (OutlookCalendarTimeline) this._timelineFactory.Create("Outlook", "Outlook");
-          timeline.SourceTypeName = "Outlook";
+          timeline = (OutlookCalendarTimeline) this._timelineFactory.Create(OutlookCalendarLoaderPlugin.TimelineTypeName, "Outlook");
+          timeline.SourceTypeName = OutlookCalendarLoaderPlugin.SourceTypeName;
         }
         else
         {
