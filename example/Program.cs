@@ -17,7 +17,8 @@ using Plugins.CustomTitle;
 // The applications that COM would find running (stand-ins, see the README).
 Assembly.Load("Outlook");
 
-var host = new PluginHost();
+// Each plug-in's content folder is under ./content, where the plug-ins keep what they store.
+var host = new PluginHost { ContentRoot = Path.GetFullPath("content") };
 var assemblies = Directory.GetFiles(AppContext.BaseDirectory, "*Plugins.*.dll").Select(Assembly.LoadFrom);
 host.Load(assemblies, (plugin, what) => Console.WriteLine($"{plugin.FullName} registered {what}"));
 

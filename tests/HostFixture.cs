@@ -16,11 +16,12 @@ namespace Tests
     /// <summary>Loads every plug-in of the output folder as the host does.</summary>
     public static class Host
     {
-        public static PluginHost Load()
+        public static PluginHost Load(string contentRoot = null)
         {
             // The applications that COM would find running.
             Assembly.Load("Outlook");
             var host = new PluginHost();
+            host.ContentRoot = contentRoot ?? host.ContentRoot;
             host.Load(Directory.GetFiles(AppContext.BaseDirectory, "*Plugins.*.dll").Select(Assembly.LoadFrom));
             return host;
         }

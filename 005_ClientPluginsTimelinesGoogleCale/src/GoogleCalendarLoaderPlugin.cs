@@ -32,7 +32,6 @@ public class GoogleCalendarLoaderPlugin
         // A single service instance is created from the plugin's content directory and registered
         // below for others to resolve.
         GoogleCalendarService service = new GoogleCalendarService(pluginContext.ContentDir);
-        GoogleCalendarDayViewLoader googleCalendarDayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
         // Multiple instances are allowed, so several calendar timelines of this type can coexist.
         var timelineType = new TimelineType(pluginContext.Spec, SourceTypeName, () => translator.GetTranslation("ManicTime/GoogleCalendarTimelineName"))
             .WithAllowMultipleInstances();
@@ -42,6 +41,7 @@ public class GoogleCalendarLoaderPlugin
         // named by its default display name.
         timelineTypeRegistry.RegisterTimelineFactory(TimelineTypeName, () => new GoogleCalendarTimeline(timelineType, SourceTypeName, TimelineTypeName, t => t.TimelineType.GetDefaultDisplayName()));
         serviceRegistry.RegisterInstance<GoogleCalendarImporter>();
+        GoogleCalendarDayViewLoader googleCalendarDayViewLoader = objectBuilder.Build<GoogleCalendarDayViewLoader>();
         
         // Entities of this source type are built as single-group activities.
         timelineTypeRegistry.RegisterTimelineEntityFactory<SingleGroupActivity>(SourceTypeName, () => new SingleGroupActivity());
@@ -51,7 +51,7 @@ public class GoogleCalendarLoaderPlugin
                 .WithHelpTopic(WebTopics.HelpAddGoogleTimeline)
                 .WithIcon32Path("ManicTime.Plugin.GoogleCalendar/Content/add_google_calendar_timeline_icon_32.png")
                 .WithGetDescription(() => translator.GetTranslation("ManicTime/GoogleCalendarTimelineDescription")));
-        // The loader was built earlier, before the timeline type was registered.
+        // The loader was built once the service and importer it needs were registered.
         sourceTypeRegistry.RegisterDayViewLoader(SourceTypeName, googleCalendarDayViewLoader);
         sourceTypeRegistry.RegisterActivityFetcher(SourceTypeName, objectBuilder.Build<GoogleCalendarActivityFetcher>());
         sourceTypeRegistry.RegisterAddTimelineViewModelFactory(SourceTypeName, serviceLocator.GetInstance<AddGoogleCalendarTimelineViewModel>);

@@ -2,6 +2,10 @@
 // of. A namespace reaches another assembly only through a type, hence one empty type in each.
 namespace Finkit.ManicTime.Client.Main.Extensions { internal static class Namespace { } }
 namespace Finkit.ManicTime.Client.Main.Views.DayView.Timeline { internal static class Namespace { } }
-namespace Finkit.ManicTime.Common.Core { internal static class Namespace { } }
 namespace Finkit.ManicTime.Shared.Extensions { internal static class Namespace { } }
 namespace Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager { internal static class Namespace { } }
+namespace Finkit.ManicTime.Client.Main.Add_Timeline { internal static class Namespace { } }
+namespace Finkit.ManicTime.Client.Main.ContextualHelp { internal static class Namespace { } }
+namespace Finkit.ManicTime.Client.Main.Properties { internal static class Namespace { } }
+namespace Finkit.ManicTime.Common.Log { internal static class Namespace { } }
+namespace Finkit.ManicTime.Common.Messages.ErrorLog { internal static class Namespace { } }

@@ -36,6 +36,28 @@ namespace Finkit.ManicTime.Common.Localization
 
         public string this[string key] => key;
     }
+
+    /// <summary>Translation keys.</summary>
+    public static class Translations
+    {
+        public static class TimelineEditor
+        {
+            public const string CalendarNotSelected = "TimelineEditor_CalendarNotSelected";
+
+            public static class Category
+            {
+                public const string GoogleCalendar = "TimelineEditor_Category_GoogleCalendar";
+            }
+        }
+
+        public static class Wizard
+        {
+            public static class Step
+            {
+                public const string Name = "Wizard_Step_Name";
+            }
+        }
+    }
 }
 
 namespace Finkit.ManicTime.Shared.AppSettings
@@ -95,6 +117,18 @@ namespace Finkit.ManicTime.Shared.Helpers
     public static class ColorHelper
     {
         public static int RgbValuesToColor(byte red, byte green, byte blue) => (red << 16) | (green << 8) | blue;
+
+        /// <summary>"#rrggbb" as 0xRRGGBB.</summary>
+        public static int ToRgb(string color) => int.Parse(color.TrimStart('#'), NumberStyles.HexNumber);
+
+        /// <summary>"#rrggbb" as an opaque 0xAARRGGBB.</summary>
+        public static int ToArgb(string color) => unchecked((int)0xFF000000) | ToRgb(color);
+    }
+
+    public static class TimelineKey
+    {
+        /// <summary>The running program's own name.</summary>
+        public static string GetString() => System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? AppDomain.CurrentDomain.FriendlyName;
     }
 }
 

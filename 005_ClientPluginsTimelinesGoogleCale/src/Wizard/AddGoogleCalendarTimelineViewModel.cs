@@ -8,7 +8,7 @@ using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Common.Core;
 using Finkit.ManicTime.Common.Localization;
 using Finkit.ManicTime.Common.Messages.ErrorLog;
-using Finkit.ManicTime.Common.WebTopics;
+using Finkit.ManicTime.Common;
 using Finkit.ManicTime.Shared;
 using Finkit.ManicTime.Shared.Helpers;
 
@@ -231,8 +231,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 if (_googleService == null)
                     return false;
 
-                timeline = (GoogleCalendarTimeline)_timelineFactory.Create("Google", string.Empty);
-                timeline.SourceTypeName = "Google";
+                timeline = (GoogleCalendarTimeline)_timelineFactory.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, string.Empty);
+                timeline.SourceTypeName = GoogleCalendarLoaderPlugin.SourceTypeName;
                 // The random per-page user id becomes the timeline key, so the credentials stored
                 // under it are the ones the timeline later reads with.
                 timeline.TimelineKey = _user;

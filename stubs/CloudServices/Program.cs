@@ -1,0 +1,83 @@
+// Stand-in for the cloud services that the calendar parts call at fixed addresses (their host
+// names point at this machine): it answers their requests from the JSON data file that
+// CLOUD_DATA names, and refuses a request without the token that the data accepts.
+//
+// Google Calendar ("google"): the colour palette, the calendar list and each calendar's events
+// for timeMin/timeMax, in Google's own shapes, and the token refresh:
+// { "google": { "accessToken": "...", "refreshToken": "...", "colors": { "1": "#ac725e" },
+//   "calendars": [ { "id": "work", "summary": "Work", "description": "...", "colorId": "1",
+//     "events": [ { "id": "e1", "summary": "Standup", "description": "...", "location": "Room 2",
+//       "start": { "dateTime": "2026-12-14T09:00:00+00:00" }, "end": { "dateTime": "2026-12-14T09:15:00+00:00" } },
+//       { "id": "e2", "summary": "Holiday", "start": { "date": "2026-12-15" }, "end": { "date": "2026-12-16" } } ] } ] } }
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+
+var data = JsonNode.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("CLOUD_DATA")
+    ?? throw new InvalidOperationException("CLOUD_DATA names no data file.")));
+var google = data["google"];
+
+var app = WebApplication.Create(args);
+
+bool Accepted(HttpRequest request, JsonNode service) =>
+    service?["accessToken"] is JsonNode token && request.Headers.Authorization.ToString() == $"Bearer {token}";
+
+IResult Refused(string message) => Results.Json(new JsonObject { ["error"] = new JsonObject { ["code"] = 401, ["message"] = message } }, statusCode: 401);
+
+app.MapPost("/token", (HttpRequest request) =>
+{
+    var form = request.ReadFormAsync().Result;
+    if (google?["refreshToken"] is JsonNode refresh && form["grant_type"] == "refresh_token" && form["refresh_token"] == refresh.ToString())
+        return Results.Json(new JsonObject { ["access_token"] = google["accessToken"]?.ToString(), ["token_type"] = "Bearer", ["expires_in"] = 3600 });
+    return Results.Json(new JsonObject { ["error"] = "invalid_grant" }, statusCode: 400);
+});
+
+app.MapGet("/calendar/v3/colors", (HttpRequest request) =>
+{
+    if (!Accepted(request, google))
+        return Refused("Request had invalid authentication credentials.");
+    var palette = new JsonObject();
+    foreach (var (id, color) in google["colors"].AsObject())
+        palette[id] = new JsonObject { ["background"] = color.ToString(), ["foreground"] = "#1d1d1d" };
+    return Results.Json(new JsonObject { ["kind"] = "calendar#colors", ["calendar"] = palette, ["event"] = new JsonObject() });
+});
+
+app.MapGet("/calendar/v3/users/me/calendarList", (HttpRequest request) =>
+{
+    if (!Accepted(request, google))
+        return Refused("Request had invalid authentication credentials.");
+    var items = new JsonArray(google["calendars"].AsArray().Select(c => (JsonNode)new JsonObject
+    {
+        ["kind"] = "calendar#calendarListEntry",
+        ["id"] = c["id"]?.ToString(),
+        ["summary"] = c["summary"]?.ToString(),
+        ["description"] = c["description"]?.ToString(),
+        ["colorId"] = c["colorId"]?.ToString(),
+        ["backgroundColor"] = google["colors"][c["colorId"].ToString()]?.ToString(),
+    }).ToArray());
+    return Results.Json(new JsonObject { ["kind"] = "calendar#calendarList", ["items"] = items });
+});
+
+app.MapGet("/calendar/v3/calendars/{calendarId}/events", (HttpRequest request, string calendarId) =>
+{
+    if (!Accepted(request, google))
+        return Refused("Request had invalid authentication credentials.");
+    var calendar = google["calendars"].AsArray().FirstOrDefault(c => c["id"]?.ToString() == calendarId);
+    if (calendar == null)
+        return Results.Json(new JsonObject { ["error"] = new JsonObject { ["code"] = 404, ["message"] = "Not Found" } }, statusCode: 404);
+    var timeMin = DateTimeOffset.Parse(request.Query["timeMin"].ToString());
+    var timeMax = DateTimeOffset.Parse(request.Query["timeMax"].ToString());
+    // An event is in the period when it overlaps it; a date without a time is that day's local midnight.
+    static DateTimeOffset Time(JsonNode time) => time["dateTime"] is JsonNode dateTime
+        ? DateTimeOffset.Parse(dateTime.ToString())
+        : new DateTimeOffset(DateTime.Parse(time["date"].ToString()));
+    var items = new JsonArray((calendar["events"]?.AsArray() ?? new JsonArray())
+        .Where(e => Time(e["start"]) < timeMax && Time(e["end"]) > timeMin)
+        .Select(e => e.DeepClone()).ToArray());
+    return Results.Json(new JsonObject { ["kind"] = "calendar#events", ["items"] = items });
+});
+
+app.Run();
