@@ -98,9 +98,15 @@ Timeline ReadTimeline(string path)
     return timeline;
 }
 
+// One line an activity; its group is numbered in order of appearance, so that groups of one name can be told apart.
 static void Print(IEnumerable<Activity> activities)
 {
+    var groups = new List<object>();
     foreach (var activity in activities)
-        Console.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm} - {activity.EndTime:yyyy-MM-dd HH:mm} | {activity.Group?.DisplayName ?? activity.Group?.ResolvedName} | "
+    {
+        if (!groups.Contains(activity.Group))
+            groups.Add(activity.Group);
+        Console.WriteLine($"{activity.StartTime:yyyy-MM-dd HH:mm} - {activity.EndTime:yyyy-MM-dd HH:mm} | #{groups.IndexOf(activity.Group) + 1} {activity.Group?.DisplayName ?? activity.Group?.ResolvedName} | "
             + $"{activity.DisplayName ?? activity.Description} | {(activity.IsActive ? "active" : "inactive")}");
+    }
 }

@@ -9,6 +9,7 @@ using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShift;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar
 {
@@ -48,13 +49,20 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 			Func<Group> groupFactory = () => timelineEntityFactory.Create<Group>(timeline);
 			Func<Activity> activityFactory = () => timelineEntityFactory.Create<Activity>(timeline);
 
-			// The int bounds become tick counts read as UTC. An item is kept when it overlaps the
-			// range at all, so a meeting that straddles either bound is still returned.
+			// The int bounds are day numbers: the period runs from the start of the first day to
+			// the start of the day after the last, read with the timeline's own credentials. As in
+			// the day view, the local times' ticks are compared as UTC. An item is kept when it
+			// overlaps the range at all, so a meeting that straddles either bound is still returned.
+			TimeSpan dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShiftAsTimeSpan();
+			DateTime from = WindowsDayStartShiftHelper.AsStartDateTime(startDate, dayStartShift);
+			DateTime to = WindowsDayStartShiftHelper.AsStartDateTime(endDate + 1, dayStartShift);
+			office365CalenderService.GetCalendarItems(from, to, (ExchangeCalendarTimeline)timeline).Wait();
+
 			DateTimeOffset minStartDateTimeOffset = new DateTimeOffset(
-				startDate,
+				from.Ticks,
 				TimeSpan.Zero);
 			DateTimeOffset maxEndDateTimeOffset = new DateTimeOffset(
-				endDate,
+				to.Ticks,
 				TimeSpan.Zero);
 
 			// Activities are buffered first so the whole set can be sorted before anything is

@@ -53,6 +53,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
                     if (timeline != null)
                     {
+                        // The period is read with the timeline's own credentials, which fills
+                        // the service's Items.
+                        office365CalenderService.GetCalendarItems(fromLocalTime, toLocalTime, (ExchangeCalendarTimeline)timeline).Wait();
+
                         Func<Group> groupFactory = () => timelineEntityFactory.Create<Group>(timeline);
                         Func<Activity> activityFactory = () => timelineEntityFactory.Create<Activity>(timeline);
 

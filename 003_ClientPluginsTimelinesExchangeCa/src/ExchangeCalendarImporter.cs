@@ -1,4 +1,3 @@
-using Exchange365ClientProxy;
 using Exchange365WS;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
 using Finkit.ManicTime.Plugins.Activities;

@@ -19,6 +19,11 @@ public class Office365CalendarService
     
     private readonly TimelinesMessageClient _timelinesMessageClient;
 
+    /// <summary>
+    /// The items that GetCalendarItems read last.
+    /// </summary>
+    public Office365CalendarItem[] Items { get; private set; } = new Office365CalendarItem[0];
+
     public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient)
     {
         _credentials = globCredentials;
@@ -28,6 +33,9 @@ public class Office365CalendarService
 
     public async Task<Office365CalendarItem[]> GetCalendarItems(DateTime @from, DateTime to, ExchangeCalendarTimeline timeline = null)
     {
+        // A timeline's own stored credentials are the ones its period is read with.
+        if (timeline != null)
+            _credentials.SetGlobalCredentialsFromTimelineOptions(timeline);
         await TokenRefresh(timeline).ConfigureAwait(false);
         
         var authHeader = new AuthenticationHeaderValue("Bearer", _credentials.AccessToken);
@@ -53,6 +61,7 @@ public class Office365CalendarService
         var jsonObject = JToken.Parse(resultContent);
         var valueObject = jsonObject["value"];
         var items = JsonConvert.DeserializeObject<Office365CalendarItem[]>(valueObject.ToString(), JsonSettings.Default);
+        Items = items;
 
         return items;
     }

@@ -9,6 +9,12 @@
 //     "events": [ { "id": "e1", "summary": "Standup", "description": "...", "location": "Room 2",
 //       "start": { "dateTime": "2026-12-14T09:00:00+00:00" }, "end": { "dateTime": "2026-12-14T09:15:00+00:00" } },
 //       { "id": "e2", "summary": "Holiday", "start": { "date": "2026-12-15" }, "end": { "date": "2026-12-16" } } ] } ] } }
+//
+// Microsoft Graph ("graph"): the signed-in user's calendar view for startDateTime/endDateTime,
+// with $top and $orderby=start, events in Graph's own shape with their times in UTC:
+// { "graph": { "accessToken": "...", "events": [ { "id": "m1", "subject": "Planning", "isAllDay": false,
+//   "start": { "dateTime": "2026-12-14T09:00:00", "timeZone": "UTC" }, "end": { "dateTime": "2026-12-14T10:00:00", "timeZone": "UTC" },
+//   "location": { "displayName": "Room 1" }, "categories": [ "Blue" ] } ] } }
 using System;
 using System.IO;
 using System.Linq;
@@ -19,6 +25,7 @@ using Microsoft.AspNetCore.Http;
 var data = JsonNode.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("CLOUD_DATA")
     ?? throw new InvalidOperationException("CLOUD_DATA names no data file.")));
 var google = data["google"];
+var graph = data["graph"];
 
 var app = WebApplication.Create(args);
 
@@ -78,6 +85,25 @@ app.MapGet("/calendar/v3/calendars/{calendarId}/events", (HttpRequest request, s
         .Where(e => Time(e["start"]) < timeMax && Time(e["end"]) > timeMin)
         .Select(e => e.DeepClone()).ToArray());
     return Results.Json(new JsonObject { ["kind"] = "calendar#events", ["items"] = items });
+});
+
+app.MapGet("/v1.0/me/calendarview", (HttpRequest request) =>
+{
+    if (!Accepted(request, graph))
+        return Results.Json(new JsonObject { ["error"] = new JsonObject { ["code"] = "InvalidAuthenticationToken", ["message"] = "Access token validation failure." } }, statusCode: 401);
+    // Query names are matched in any letter case; a time without an offset is UTC, as are the
+    // data's times. An offset's "+" comes unencoded and reads as a space.
+    DateTime Bound(string name) => DateTime.Parse(request.Query[name].ToString().Replace(' ', '+'), null,
+        System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal);
+    var start = Bound("startDateTime");
+    var end = Bound("endDateTime");
+    static DateTime Utc(JsonNode time) => DateTime.Parse(time["dateTime"].ToString());
+    var events = (graph["events"]?.AsArray() ?? new JsonArray()).Where(e => Utc(e["start"]) < end && Utc(e["end"]) > start);
+    if (request.Query["$orderby"] == "start")
+        events = events.OrderBy(e => Utc(e["start"]));
+    if (int.TryParse(request.Query["$top"], out var top))
+        events = events.Take(top);
+    return Results.Json(new JsonObject { ["value"] = new JsonArray(events.Select(e => e.DeepClone()).ToArray()) });
 });
 
 app.Run();

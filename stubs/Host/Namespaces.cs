@@ -9,3 +9,5 @@ namespace Finkit.ManicTime.Client.Main.ContextualHelp { internal static class Na
 namespace Finkit.ManicTime.Client.Main.Properties { internal static class Namespace { } }
 namespace Finkit.ManicTime.Common.Log { internal static class Namespace { } }
 namespace Finkit.ManicTime.Common.Messages.ErrorLog { internal static class Namespace { } }
+namespace Finkit.ManicTime.Client.Common { internal static class Namespace { } }
+namespace Finkit.ManicTime.Common.Symbols { internal static class Namespace { } }

@@ -124,6 +124,8 @@ namespace Finkit.ManicTime.Shared.Plugins
             Container.RegisterInstance<ITimelineFactory>(Registries);
             Container.RegisterInstance<ITimelineEntityFactory>(Registries);
             Container.RegisterInstance(Settings);
+            Container.RegisterInstance<Finkit.ManicTime.Common.Servers.Repositories.IPE>(new Finkit.ManicTime.Common.Servers.Repositories.PE());
+            Container.RegisterInstance(new Finkit.ManicTime.Client.Timelines.Messaging.TimelinesMessageClient());
         }
 
         public IEnumerable<Type> Load(IEnumerable<Assembly> assemblies, Action<Type, string> registered = null)

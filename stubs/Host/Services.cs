@@ -66,6 +66,9 @@ namespace Finkit.ManicTime.Shared.AppSettings
     {
         public TimeSpan DayStartShift { get; set; }
 
+        /// <summary>How far apart two activities of one group may start.</summary>
+        public TimeSpan TimeMaxGap { get; set; } = TimeSpan.FromHours(2);
+
         public GlobalAppSettingsSnapshot GetSnapshot(string profile = null, bool withSourceSnapshots = false) => new GlobalAppSettingsSnapshot(DayStartShift);
     }
 
@@ -125,6 +128,12 @@ namespace Finkit.ManicTime.Shared.Helpers
         public static int ToArgb(string color) => unchecked((int)0xFF000000) | ToRgb(color);
     }
 
+    public static class SharedDateTimeHelper
+    {
+        /// <summary>The time as UTC in round-trip ISO 8601, such as 2026-12-14T09:00:00.0000000Z.</summary>
+        public static string FormatIso8601(DateTime time) => time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture);
+    }
+
     public static class TimelineKey
     {
         /// <summary>The running program's own name.</summary>
@@ -175,5 +184,58 @@ namespace Finkit.ManicTime.Client.Plugins
     public interface IActivityFetcher
     {
         IEnumerable<Activity> Enumerate(Timeline timeline, int startDate, int endDate, string query, bool matchAdditionalData);
+    }
+}
+
+namespace Finkit.ManicTime.Common.Servers.Repositories
+{
+    /// <summary>The host's activity characterisation (its tagging rules).</summary>
+    public interface IPE
+    {
+        void CharacterizeActivity(Activity activity);
+    }
+
+    /// <summary>Stands in for the host's rules engine: no rules are set up here, so an activity stays as it is.</summary>
+    public class PE : IPE
+    {
+        public void CharacterizeActivity(Activity activity)
+        {
+        }
+    }
+}
+
+namespace Finkit.ManicTime.Client.Timelines.Messaging
+{
+    using System.Threading;
+    using System.Threading.Tasks;
+
+    public class SaveTimelineResult
+    {
+        public long Timestamp { get; set; }
+    }
+
+    /// <summary>Stands in for the host's timeline store: keeps each saved timeline by its key and answers a new timestamp.</summary>
+    public class TimelinesMessageClient
+    {
+        private long _timestamp;
+
+        public Dictionary<string, Timeline> Saved { get; } = new Dictionary<string, Timeline>();
+
+        public Task<SaveTimelineResult> SaveTimeline(Timeline timeline, CancellationToken cancellationToken)
+        {
+            lock (Saved)
+                Saved[timeline.TimelineKey ?? ""] = timeline;
+            return Task.FromResult(new SaveTimelineResult { Timestamp = Interlocked.Increment(ref _timestamp) });
+        }
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Json
+{
+    using Newtonsoft.Json;
+
+    public static class JsonSettings
+    {
+        public static JsonSerializerSettings Default { get; } = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore };
     }
 }

@@ -10,6 +10,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 {
     public class ExchangeCalendarService
     {
+        /// <summary>The name of the group that the mailbox's calendar items are put in.</summary>
+        public const string Title = "Exchange";
+
         public static IEnumerable<CalendarItemType> GetCalendarItems(string username, string password, DateTime from, DateTime to)
         {
             var uri = new Uri(@"https://outlook.office365.com/EWS/Exchange.asmx");            

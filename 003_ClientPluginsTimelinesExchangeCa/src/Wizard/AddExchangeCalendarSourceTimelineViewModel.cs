@@ -1,8 +1,8 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows;
 using ClientPlugins.Timelines.ExchangeCalendar.LegacyApi;
-using ClientPlugins.Timelines.ExchangeCalendar.Timelines;
 using Finkit.ManicTime.Client;
 using Finkit.ManicTime.Client.Common;
 using Finkit.ManicTime.Client.Main.Views;
@@ -257,6 +257,22 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
                     ConnectionStatusVisible = true;
                     return false;
                 }
+
+                // The tested sign-in is saved with the timeline, a new one or the edited one.
+                var timeline = (ExchangeCalendarTimeline)(State.EditedTimeline ?? _timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ""));
+                timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
+                timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current[tid_Title] : Title;
+                timeline.UpdateInterval = TimeSpan.FromSeconds(int.Parse(UpdateInterval));
+                timeline.Color = GetColor();
+                timeline.AccessToken = _credentials.AccessToken;
+                timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(_credentials.ValidUntilUtc);
+                timeline.SerializedTokenCache = _credentials.SerializedTokenCache?.Select(b => (int)b).ToArray();
+                timeline.SerializedTokenCacheFormat = _credentials.SerializedTokenCacheFormat;
+
+                if (State.EditedTimeline == null)
+                    State.AddTimeline(timeline);
+                else
+                    State.UpdateTimeline(timeline);
 
                 return true;
             });
