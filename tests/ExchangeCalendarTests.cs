@@ -115,3 +115,64 @@ namespace Tests
         }
     }
 }
+
+namespace Tests
+{
+    /// <summary>The legacy path: a stored user name and password through Exchange Web Services.</summary>
+    public class ExchangeWebServicesTests
+    {
+        private static readonly DateTime Monday = new DateTime(2026, 12, 14);
+        private readonly Finkit.ManicTime.Shared.Plugins.PluginHost _host = Host.Load();
+
+        private Activity[] Import(string password, DateTime from, DateTime to)
+        {
+            var timeline = (ExchangeCalendarTimeline)_host.Timeline(ExchangeCalendarLoaderPluginConstants.TimelineTypeName,
+                ("Username", "pat@example.com"), ("Password", "encrypted:" + password));
+            return ExchangeCalendarImporter.GetEvents(timeline, () => _host.Registries.Create<Group>(timeline), () => _host.Registries.Create<Activity>(timeline),
+                from, to, null, stored => stored.Substring("encrypted:".Length), TimeSpan.Zero);
+        }
+
+        private static string Line(Activity a) => $"{a.Group.DisplayName} {a.DisplayName} {a.StartTime:dd HH:mm}-{a.EndTime:dd HH:mm} {a.IsActive}";
+
+        [Fact]
+        public void Importer_reads_the_mailbox_with_the_decrypted_password()
+        {
+            Assert.Equal(new[]
+            {
+                "Exchange Review [Room 3] {Red} 14 09:00-14 10:00 True",
+                "Exchange Late call 14 23:00-15 00:00 True",
+            }, Import("s3cret", Monday, Monday.AddDays(1)).Select(Line));
+            Assert.Equal(new[]
+            {
+                "Exchange Late call 15 00:00-15 01:00 True",
+                "Exchange Offsite 15 00:00-16 00:00 False",
+            }, Import("s3cret", Monday.AddDays(1), Monday.AddDays(2)).Select(Line));
+        }
+
+        [Fact]
+        public void An_all_day_item_is_taken_only_for_the_period_that_starts_on_its_day()
+        {
+            Assert.DoesNotContain(Import("s3cret", Monday, Monday.AddDays(2)), a => a.DisplayName == "Offsite");
+        }
+
+        [Fact]
+        public void A_period_without_items_gives_none()
+        {
+            Assert.Empty(Import("s3cret", Monday.AddDays(3), Monday.AddDays(4)));
+        }
+
+        [Fact]
+        public void An_error_response_surfaces_as_the_importers_error()
+        {
+            var error = Assert.Throws<Exception>(() => Import("s3cret", Monday.AddDays(1), Monday));
+
+            Assert.StartsWith("A request to Exchange ended with an error ErrorCalendarEndDateIsEarlierThanStartDate", error.Message);
+        }
+
+        [Fact]
+        public void A_wrong_password_is_refused()
+        {
+            Assert.ThrowsAny<System.ServiceModel.CommunicationException>(() => Import("wrong", Monday, Monday.AddDays(1)));
+        }
+    }
+}

@@ -15,9 +15,17 @@
 // { "graph": { "accessToken": "...", "events": [ { "id": "m1", "subject": "Planning", "isAllDay": false,
 //   "start": { "dateTime": "2026-12-14T09:00:00", "timeZone": "UTC" }, "end": { "dateTime": "2026-12-14T10:00:00", "timeZone": "UTC" },
 //   "location": { "displayName": "Room 1" }, "categories": [ "Blue" ] } ] } }
+//
+// Exchange Web Services ("ews"): FindItem with a calendar view of the mailbox that the basic
+// credentials open, times in UTC:
+// { "ews": { "username": "...", "password": "...", "items": [ { "id": "x1", "subject": "Review",
+//   "location": "Room 3", "categories": [ "Red" ], "start": "2026-12-14T09:00:00Z", "end": "2026-12-14T10:00:00Z",
+//   "isAllDayEvent": false } ] } }
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Xml.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -26,6 +34,7 @@ var data = JsonNode.Parse(File.ReadAllText(Environment.GetEnvironmentVariable("C
     ?? throw new InvalidOperationException("CLOUD_DATA names no data file.")));
 var google = data["google"];
 var graph = data["graph"];
+var ews = data["ews"];
 
 var app = WebApplication.Create(args);
 
@@ -105,5 +114,55 @@ app.MapGet("/v1.0/me/calendarview", (HttpRequest request) =>
         events = events.Take(top);
     return Results.Json(new JsonObject { ["value"] = new JsonArray(events.Select(e => e.DeepClone()).ToArray()) });
 });
+
+XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
+XNamespace messages = "http://schemas.microsoft.com/exchange/services/2006/messages";
+XNamespace types = "http://schemas.microsoft.com/exchange/services/2006/types";
+
+app.MapPost("/EWS/Exchange.asmx", async (HttpContext context) =>
+{
+    var expected = $"Basic {Convert.ToBase64String(Encoding.UTF8.GetBytes($"{ews?["username"]}:{ews?["password"]}"))}";
+    if (ews == null || context.Request.Headers.Authorization.ToString() != expected)
+    {
+        context.Response.Headers.WWWAuthenticate = "Basic realm=\"EWS\"";
+        return Results.StatusCode(401);
+    }
+    var request = await XDocument.LoadAsync(context.Request.Body, LoadOptions.None, context.RequestAborted);
+    var view = request.Descendants(messages + "FindItem").Elements(messages + "CalendarView").FirstOrDefault();
+    if (view == null)
+        return FindItemResponse(new XAttribute("ResponseClass", "Error"), new XElement(messages + "MessageText", "Only a calendar view is supported here."),
+            new XElement(messages + "ResponseCode", "ErrorInvalidRequest"));
+    // A time without an offset is UTC, as are the data's times.
+    static DateTime Utc(string time) => DateTime.Parse(time, null, System.Globalization.DateTimeStyles.AdjustToUniversal | System.Globalization.DateTimeStyles.AssumeUniversal);
+    var start = Utc((string)view.Attribute("StartDate"));
+    var end = Utc((string)view.Attribute("EndDate"));
+    if (end < start)
+        return FindItemResponse(new XAttribute("ResponseClass", "Error"),
+            new XElement(messages + "MessageText", "EndDate is earlier than StartDate"),
+            new XElement(messages + "ResponseCode", "ErrorCalendarEndDateIsEarlierThanStartDate"));
+    var inView = (ews["items"]?.AsArray() ?? new JsonArray())
+        .Where(i => Utc(i["start"].ToString()) < end && Utc(i["end"].ToString()) > start)
+        .OrderBy(i => Utc(i["start"].ToString()))
+        .Take((int?)view.Attribute("MaxEntriesReturned") ?? int.MaxValue)
+        .Select(i => new XElement(types + "CalendarItem",
+            new XElement(types + "ItemId", new XAttribute("Id", i["id"].ToString())),
+            new XElement(types + "Subject", i["subject"]?.ToString()),
+            i["categories"] is JsonArray categories && categories.Count > 0
+                ? new XElement(types + "Categories", categories.Select(c => new XElement(types + "String", c.ToString())))
+                : null,
+            new XElement(types + "Start", Utc(i["start"].ToString()).ToString("yyyy-MM-ddTHH:mm:ssZ")),
+            new XElement(types + "End", Utc(i["end"].ToString()).ToString("yyyy-MM-ddTHH:mm:ssZ")),
+            new XElement(types + "IsAllDayEvent", (bool?)i["isAllDayEvent"] == true ? "true" : "false"),
+            i["location"] == null ? null : new XElement(types + "Location", i["location"].ToString())))
+        .ToArray();
+    return FindItemResponse(new XAttribute("ResponseClass", "Success"), new XElement(messages + "ResponseCode", "NoError"),
+        new XElement(messages + "RootFolder", new XAttribute("TotalItemsInView", inView.Length), new XAttribute("IncludesLastItemInRange", "true"),
+            new XElement(types + "Items", inView)));
+});
+
+IResult FindItemResponse(params object[] message) => Results.Text(new XDocument(new XElement(soap + "Envelope",
+    new XAttribute(XNamespace.Xmlns + "s", soap), new XAttribute(XNamespace.Xmlns + "m", messages), new XAttribute(XNamespace.Xmlns + "t", types),
+    new XElement(soap + "Body", new XElement(messages + "FindItemResponse",
+        new XElement(messages + "ResponseMessages", new XElement(messages + "FindItemResponseMessage", message)))))).ToString(), "text/xml; charset=utf-8");
 
 app.Run();
