@@ -20,9 +20,15 @@ namespace Finkit.ManicTime.Common.Win32.COM
                 .FirstOrDefault(t => t.GetCustomAttribute<ProgIdAttribute>()?.Value == progId);
             if (type == null)
                 throw new COMException($"Operation unavailable: no running application is registered as {progId}.", MK_E_UNAVAILABLE);
+            return Unwrapped(() => Activator.CreateInstance(type));
+        }
+
+        /// <summary>The call's result; an exception it throws reaches the caller unwrapped, as a COM call's does.</summary>
+        internal static object Unwrapped(Func<object> call)
+        {
             try
             {
-                return Activator.CreateInstance(type);
+                return call();
             }
             catch (TargetInvocationException e) when (e.InnerException != null)
             {
@@ -77,19 +83,8 @@ namespace Finkit.ManicTime.Common.Win32.COM
                 return true;
             }
 
-            /// <summary>A member's own exception reaches the caller unwrapped, as a COM call's does.</summary>
-            private object Invoke(string name, BindingFlags access, object[] args)
-            {
-                try
-                {
-                    return _target.GetType().InvokeMember(name, Members | access, null, _target, args);
-                }
-                catch (TargetInvocationException e) when (e.InnerException != null)
-                {
-                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
-                    throw;
-                }
-            }
+            private object Invoke(string name, BindingFlags access, object[] args) =>
+                MarshalEx.Unwrapped(() => _target.GetType().InvokeMember(name, Members | access, null, _target, args));
         }
     }
 }

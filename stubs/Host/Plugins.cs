@@ -82,8 +82,15 @@ namespace Finkit.ManicTime.Shared.Plugins
 
         public T GetInstance<T>() => (T)GetInstance(typeof(T));
 
-        public object GetInstance(Type type) =>
-            _registrations.TryGetValue(type, out var list) ? list[list.Count - 1]() : Build(type);
+        public object GetInstance(Type type) => TryResolve(type, out var instance) ? instance : Build(type);
+
+        /// <summary>The instance registered last for the type, if any.</summary>
+        private bool TryResolve(Type type, out object instance)
+        {
+            var registered = _registrations.TryGetValue(type, out var list);
+            instance = registered ? list[list.Count - 1]() : null;
+            return registered;
+        }
 
         public T Build<T>() => (T)Build(typeof(T));
 
@@ -91,8 +98,8 @@ namespace Finkit.ManicTime.Shared.Plugins
         {
             var constructor = type.GetConstructors().OrderByDescending(c => c.GetParameters().Length).FirstOrDefault()
                 ?? throw new InvalidOperationException($"{type.FullName} has no public constructor.");
-            var arguments = constructor.GetParameters().Select(p => _registrations.TryGetValue(p.ParameterType, out var list)
-                ? list[list.Count - 1]()
+            var arguments = constructor.GetParameters().Select(p => TryResolve(p.ParameterType, out var argument)
+                ? argument
                 : throw new InvalidOperationException($"{type.FullName} needs {p.ParameterType.FullName}, which nothing has registered.")).ToArray();
             return constructor.Invoke(arguments);
         }
