@@ -40,9 +40,11 @@ namespace Tests
         }
 
         [Fact]
-        public void Writing_and_deleting_the_file_raise_changed()
+        public void Writing_replacing_and_deleting_the_file_raise_changed()
         {
             Assert.True(ChangesAfter(() => File.AppendAllText(_file, "b")) >= 1);
+            File.WriteAllText(_file + ".tmp", "c");
+            Assert.True(ChangesAfter(() => File.Move(_file + ".tmp", _file, true)) >= 1);
             Assert.True(ChangesAfter(() => File.Delete(_file)) >= 1);
         }
 

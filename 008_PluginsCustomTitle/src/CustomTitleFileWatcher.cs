@@ -116,12 +116,13 @@ namespace Plugins.CustomTitle
         private void FileChanged(object sender, RenamedEventArgs args)
         {
             // Fires when the file's folder is renamed away from or back to its name while the file
-            // exists, or when the file itself is renamed away.
+            // exists, or when the file itself is renamed away, or another file onto its name.
             if (string.Compare(args.OldFullPath, m_directoryName, StringComparison.InvariantCulture) == 0 &&
                 File.Exists(Path.Combine(args.FullPath, m_fileName)) ||
                 (string.Compare(args.FullPath, m_directoryName, StringComparison.InvariantCulture) == 0 &&
                  File.Exists(Path.Combine(args.FullPath, m_fileName))) ||
-                string.Compare(args.OldFullPath, m_path, StringComparison.InvariantCulture) == 0)
+                string.Compare(args.OldFullPath, m_path, StringComparison.InvariantCulture) == 0 ||
+                string.Compare(args.FullPath, m_path, StringComparison.InvariantCulture) == 0)
             {
                 OnChanged();
             }
