@@ -1,7 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using ClientPlugins.Timelines.GoogleCalendar;
+using ClientPlugins.Timelines.GoogleCalendar.Wizard;
+using Finkit.ManicTime.Client.Views;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
 using Finkit.ManicTime.Shared.DayStartShift;
@@ -90,6 +93,18 @@ namespace Tests
 
             Assert.Null(results[timeline]);
             Assert.Contains("invalid_grant", error.ToString());
+        }
+
+        [Fact]
+        public void Editing_a_timeline_whose_token_is_refused_shows_the_error()
+        {
+            var wizard = (AddGoogleCalendarTimelineViewModel)_host.Registries.AddTimelineViewModelFactories[Type]();
+            wizard.State = new TimelineEditorWizardState { EditedTimeline = Timeline("not-accepted", "work") };
+
+            wizard.OnViewLoaded(false);
+
+            Assert.True(SpinWait.SpinUntil(() => wizard.Error != null, TimeSpan.FromSeconds(30)));
+            Assert.Contains("invalid_grant", wizard.Error.ToString());
         }
     }
 }

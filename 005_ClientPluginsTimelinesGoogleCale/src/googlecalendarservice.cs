@@ -158,8 +158,16 @@ See steps on <a href=""https://github.com/calnoria/ManicTime-GoogleCalendar/issu
             // rule.
             request.SingleEvents = true;
 
-            // List events.
+            // List events. They come a page at a time, so each later page's events are added to the
+            // first page's until no page follows.
             var events = await request.ExecuteAsync();
+            while (events.NextPageToken != null)
+            {
+                request.PageToken = events.NextPageToken;
+                var page = await request.ExecuteAsync();
+                events.Items = events.Items.Concat(page.Items).ToList();
+                events.NextPageToken = page.NextPageToken;
+            }
 
             return events;
         }

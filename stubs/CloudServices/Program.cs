@@ -3,8 +3,8 @@
 // CLOUD_DATA names, and refuses a request without the token that the data accepts.
 //
 // Google Calendar ("google"): the colour palette, the calendar list and each calendar's events
-// for timeMin/timeMax, in Google's own shapes, and the token refresh:
-// { "google": { "accessToken": "...", "refreshToken": "...", "colors": { "1": "#ac725e" },
+// for timeMin/timeMax, in Google's own shapes and pages of pageSize events, and the token refresh:
+// { "google": { "accessToken": "...", "refreshToken": "...", "pageSize": 250, "colors": { "1": "#ac725e" },
 //   "calendars": [ { "id": "work", "summary": "Work", "description": "...", "colorId": "1",
 //     "events": [ { "id": "e1", "summary": "Standup", "description": "...", "location": "Room 2",
 //       "start": { "dateTime": "2026-12-14T09:00:00+00:00" }, "end": { "dateTime": "2026-12-14T09:15:00+00:00" } },
@@ -90,10 +90,17 @@ app.MapGet("/calendar/v3/calendars/{calendarId}/events", (HttpRequest request, s
     static DateTimeOffset Time(JsonNode time) => time["dateTime"] is JsonNode dateTime
         ? DateTimeOffset.Parse(dateTime.ToString())
         : new DateTimeOffset(DateTime.Parse(time["date"].ToString()));
-    var items = new JsonArray((calendar["events"]?.AsArray() ?? new JsonArray())
-        .Where(e => Time(e["start"]) < timeMax && Time(e["end"]) > timeMin)
-        .Select(e => e.DeepClone()).ToArray());
-    return Results.Json(new JsonObject { ["kind"] = "calendar#events", ["items"] = items });
+    var events = (calendar["events"]?.AsArray() ?? new JsonArray())
+        .Where(e => Time(e["start"]) < timeMax && Time(e["end"]) > timeMin).ToArray();
+    // The events come a page at a time, pageSize of them (250 unless the data says otherwise);
+    // nextPageToken, the index the next page starts at, is there while more follow.
+    var pageSize = (int?)google["pageSize"] ?? 250;
+    int.TryParse(request.Query["pageToken"], out var first);
+    var page = new JsonObject { ["kind"] = "calendar#events",
+        ["items"] = new JsonArray(events.Skip(first).Take(pageSize).Select(e => e.DeepClone()).ToArray()) };
+    if (first + pageSize < events.Length)
+        page["nextPageToken"] = (first + pageSize).ToString();
+    return Results.Json(page);
 });
 
 app.MapGet("/v1.0/me/calendarview", (HttpRequest request) =>

@@ -128,7 +128,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 Title = string.IsNullOrEmpty(State.EditedTimeline.DisplayName)
                     ? Translation.Current[Translations.Wizard.Step.Name]
                     : State.EditedTimeline.DisplayName;
-                await OnReadCalendarList();
+                try
+                {
+                    await OnReadCalendarList();
+                }
+                catch (Exception ex)
+                {
+                    Error = ex;
+                }
             }
 
             AuthorizeCommand.CanExecute = isNewTimeline;
@@ -136,6 +143,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async void OnAuthorize()
         {
+            // A new sign-in starts without the error of an earlier one.
+            Error = null;
             IsRefreshing = true;
             try
             {
@@ -244,8 +253,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             }
             timeline.DisplayName = string.IsNullOrEmpty(Title) ? Translation.Current[Translations.Wizard.Step.Name] : Title;
             timeline.UpdateInterval = TimeSpan.FromMinutes(1);
-            // Throws if the calendar list was never loaded, since CalendarList is still null then.
-            var checkedCalendars = CalendarList.Where(a => a.IsChecked).ToArray();
+            // A calendar list that was never loaded holds no ticked calendar.
+            var checkedCalendars = (CalendarList ?? new GoogleCalendarListItem[0]).Where(a => a.IsChecked).ToArray();
             // At least one calendar must be ticked; otherwise the error is shown and nothing is
             // added or updated.
             if (!checkedCalendars.Any())
