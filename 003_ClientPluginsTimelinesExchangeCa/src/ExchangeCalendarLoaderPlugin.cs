@@ -47,7 +47,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             serviceRegistry.RegisterInstance<Office365CalendarService>();
 
             sourceTypeRegistry.RegisterActivityFetcher("ManicTime/ExchangeCalendar", objectBuilder.Build<ExchangeCalendarActivityFetcher>());
-            sourceTypeRegistry.RegisterSourceType(new SourceType("ManicTime/ExchangeCalendar", (() => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Name")), 4).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path("ClientPlugins/ExchangeIcon-32.png").WithGetDescription((() => this.translator.GetTranslation("Finkit.ManicTime.Client.Plugins.Software.Atlassian.Jira.Issues.JiraTimeline.TimelineTypeDescription2"))));
+            sourceTypeRegistry.RegisterSourceType(new SourceType("ManicTime/ExchangeCalendar", (() => translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Name")), 4).WithHelpTopic(WebTopics.HelpAddExchangeTimeline).WithIcon32Path("ClientPlugins/ExchangeIcon-32.png").WithGetDescription((() => this.translator.GetTranslation("ManicTime.Plugin.ExchangeCalendar.Description"))));
             sourceTypeRegistry.RegisterAddTimelineViewModelFactory("ManicTime/ExchangeCalendar", serviceLocator.GetInstance<ClientPlugins.Timelines.ExchangeCalendar.Wizard.AddExchangeCalendarSourceTimelineViewModel>);
 
             sourceTypeRegistry.RegisterDayViewLoader("ManicTime/ExchangeCalendar", objectBuilder.Build<ExchangeCalendarDayViewLoader>());

@@ -92,7 +92,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
       {
 
         ApplicationLog.WriteError(ex);
-
+        throw;
 
       }
     }

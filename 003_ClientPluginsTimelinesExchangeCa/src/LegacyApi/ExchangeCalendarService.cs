@@ -38,7 +38,18 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
                 MaxEntriesReturnedSpecified = true
             };            
 
-            return GetCalendarItems2(client, view);
+            // The channel is closed once the items are read, or aborted when the call failed.
+            try
+            {
+                var items = GetCalendarItems2(client, view);
+                client.Close();
+                return items;
+            }
+            catch
+            {
+                client.Abort();
+                throw;
+            }
         }
 
         private static IEnumerable<CalendarItemType> GetCalendarItems2(ExchangeServicePortTypeClient client, CalendarViewType view)
