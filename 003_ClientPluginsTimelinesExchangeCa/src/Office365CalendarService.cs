@@ -40,6 +40,7 @@ public class Office365CalendarService
         
         var authHeader = new AuthenticationHeaderValue("Bearer", _credentials.AccessToken);
         string resultContent;
+        var items = new Office365CalendarItem[0];
         using (var client = new HttpClient())
         {
             client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -47,20 +48,25 @@ public class Office365CalendarService
             // Asks Graph to return event start and end times in UTC.
             client.DefaultRequestHeaders.Add("Prefer", "outlook.timezone=\"Etc/UTC\"");
 
-            // The "o" format writes both bounds as round-trip ISO 8601 values.
+            // The "o" format writes both bounds as round-trip ISO 8601 values. The events come a
+            // page at a time; "@odata.nextLink" is the next page's address while more follow.
             var query = $"https://graph.microsoft.com/v1.0/me/calendarview?startDateTime={from:o}&endDateTime={to:o}";
-            var response = await client.GetAsync(query).ConfigureAwait(false);
-            resultContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
-            if (!response.IsSuccessStatusCode)
+            while (query != null)
             {
-                throw new Exception($"Something went wrong. Result contents: {resultContent}, status code: {response.StatusCode}");
+                var response = await client.GetAsync(query).ConfigureAwait(false);
+                resultContent = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
+                if (!response.IsSuccessStatusCode)
+                {
+                    throw new Exception($"Something went wrong. Result contents: {resultContent}, status code: {response.StatusCode}");
+                }
+                // Graph wraps the events in a "value" array, so only that part is turned into
+                // calendar items.
+                var jsonObject = JToken.Parse(resultContent);
+                var valueObject = jsonObject["value"];
+                items = items.Concat(JsonConvert.DeserializeObject<Office365CalendarItem[]>(valueObject.ToString(), JsonSettings.Default)).ToArray();
+                query = (string)jsonObject["@odata.nextLink"];
             }
         }
-        // Graph wraps the events in a "value" array, so only that part is turned into calendar
-        // items.
-        var jsonObject = JToken.Parse(resultContent);
-        var valueObject = jsonObject["value"];
-        var items = JsonConvert.DeserializeObject<Office365CalendarItem[]>(valueObject.ToString(), JsonSettings.Default);
         Items = items;
 
         return items;

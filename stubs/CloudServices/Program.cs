@@ -11,8 +11,8 @@
 //       { "id": "e2", "summary": "Holiday", "start": { "date": "2026-12-15" }, "end": { "date": "2026-12-16" } } ] } ] } }
 //
 // Microsoft Graph ("graph"): the signed-in user's calendar view for startDateTime/endDateTime,
-// with $top and $orderby=start, events in Graph's own shape with their times in UTC:
-// { "graph": { "accessToken": "...", "events": [ { "id": "m1", "subject": "Planning", "isAllDay": false,
+// with $orderby=start, in pages of $top or pageSize events, in Graph's own shape with their times in UTC:
+// { "graph": { "accessToken": "...", "pageSize": 10, "events": [ { "id": "m1", "subject": "Planning", "isAllDay": false,
 //   "start": { "dateTime": "2026-12-14T09:00:00", "timeZone": "UTC" }, "end": { "dateTime": "2026-12-14T10:00:00", "timeZone": "UTC" },
 //   "location": { "displayName": "Room 1" }, "categories": [ "Blue" ] } ] } }
 //
@@ -117,9 +117,16 @@ app.MapGet("/v1.0/me/calendarview", (HttpRequest request) =>
     var events = (graph["events"]?.AsArray() ?? new JsonArray()).Where(e => Utc(e["start"]) < end && Utc(e["end"]) > start);
     if (request.Query["$orderby"] == "start")
         events = events.OrderBy(e => Utc(e["start"]));
-    if (int.TryParse(request.Query["$top"], out var top))
-        events = events.Take(top);
-    return Results.Json(new JsonObject { ["value"] = new JsonArray(events.Select(e => e.DeepClone()).ToArray()) });
+    // The events come a page at a time, $top of them, else pageSize (10 unless the data says
+    // otherwise); "@odata.nextLink", the same request from the next page on, is there while more follow.
+    var inView = events.ToArray();
+    var size = int.TryParse(request.Query["$top"], out var top) ? top : (int?)graph["pageSize"] ?? 10;
+    int.TryParse(request.Query["$skip"], out var skip);
+    var page = new JsonObject { ["value"] = new JsonArray(inView.Skip(skip).Take(size).Select(e => e.DeepClone()).ToArray()) };
+    if (skip + size < inView.Length)
+        page["@odata.nextLink"] = $"https://{request.Host}{request.Path}?" + string.Join("&", request.Query.Where(q => q.Key != "$skip")
+            .Select(q => $"{q.Key}={Uri.EscapeDataString(q.Value.ToString())}").Append($"$skip={skip + size}"));
+    return Results.Json(page);
 });
 
 XNamespace soap = "http://schemas.xmlsoap.org/soap/envelope/";
