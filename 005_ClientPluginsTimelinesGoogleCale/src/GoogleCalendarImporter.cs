@@ -39,7 +39,7 @@ public class GoogleCalendarImporter
                 group.Color = calendarGroup.Color;
                 group.DisplayName = calendarGroup.Title;
                 group.DisplayKey = group.DisplayName;
-                ((TimelineEntity)group).SourceId = calendarGroup.Id;
+                group.SourceId = calendarGroup.Id;
 
                 // Read inside the per-calendar lambda, so the settings snapshot is taken once for
                 // each calendar returned.
@@ -55,7 +55,7 @@ public class GoogleCalendarImporter
                     .Select(calendarEvent =>
                     {
                         var activity = createActivity();
-                        ((TimelineEntity)activity).SourceId = calendarEvent.Id;
+                        activity.SourceId = calendarEvent.Id;
                         // Location is appended in brackets only when present, e.g. "Standup [Room
                         // 2]".
                         activity.DisplayName = calendarEvent.Summary +

@@ -185,9 +185,7 @@ See steps on <a href=""https://github.com/calnoria/ManicTime-GoogleCalendar/issu
 
                 var calendarList = await service.CalendarList.List().ExecuteAsync();
 
-                // This method group refers to the private mapping method below, which shares its
-                // name with the item type.
-                return calendarList.Items.Select(this.GoogleCalendarListItem).ToArray();
+                return calendarList.Items.Select(ToGoogleCalendarListItem).ToArray();
         }
 
         private System.Windows.Media.Color ToWindowsMediaColor(int a)
@@ -197,7 +195,7 @@ See steps on <a href=""https://github.com/calnoria/ManicTime-GoogleCalendar/issu
             var drawingColor = System.Drawing.Color.FromArgb(a);
             return System.Windows.Media.Color.FromArgb(drawingColor.A, drawingColor.R, drawingColor.G, drawingColor.B);
         }
-        private GoogleCalendarListItem GoogleCalendarListItem(CalendarListEntry arg)
+        private GoogleCalendarListItem ToGoogleCalendarListItem(CalendarListEntry arg)
         {
             return new GoogleCalendarListItem()
             {

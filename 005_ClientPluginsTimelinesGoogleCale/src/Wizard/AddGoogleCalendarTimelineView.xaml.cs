@@ -17,14 +17,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 	public partial class AddGoogleCalendarTimelineView : ViewControl
 	{
 		/// <summary>
-		/// The extra brace block only scopes InitializeComponent, which must run before
-		/// AuthorizeBtn or other named XAML elements are touched.
+		/// InitializeComponent must run before AuthorizeBtn or other named XAML elements are
+		/// touched.
 		/// </summary>
 		public AddGoogleCalendarTimelineView()
 		{
-			{
-				this.InitializeComponent();
-			}
+			this.InitializeComponent();
 		}
 	}
 }

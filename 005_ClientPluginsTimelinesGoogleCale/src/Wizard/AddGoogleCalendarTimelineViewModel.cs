@@ -95,8 +95,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
         /// An edited timeline counts as connected without signing in again, since it already has
         /// its own key; a new one needs credentials.
         /// </summary>
-        public bool ConnectionSuccessful => (State.EditedTimeline != null || _googleService != null) && Error == null;
-        private Google.Apis.Auth.OAuth2.UserCredential _googleService;
+        public bool ConnectionSuccessful => (State.EditedTimeline != null || _userCredential != null) && Error == null;
+        private Google.Apis.Auth.OAuth2.UserCredential _userCredential;
 
         /// <summary>
         /// A fresh id per page instance, used as the credential store key, so each new timeline
@@ -157,7 +157,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 // A failed sign-in drops any earlier credentials so ConnectionSuccessful turns
                 // false.
-                _googleService = null;
+                _userCredential = null;
                 Error = ex;
             }
             finally
@@ -186,13 +186,13 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
         private async Task<bool> OnAuthorizeAsync(CancellationToken passBackCancellationToken)
         {
-            _googleService = await _googleCalendarService.GetCredentialsAsync(_user, passBackCancellationToken);
-            return _googleService != null;
+            _userCredential = await _googleCalendarService.GetCredentialsAsync(_user, passBackCancellationToken);
+            return _userCredential != null;
         }
 
         private bool CanMoveToNextPageOnDispatcher()
         {
-            return Application.Current.Dispatcher.Invoke(() => CanMoveToNextPage_());
+            return Application.Current.Dispatcher.Invoke(() => CanMoveToNextPageImpl());
         }
 
         private async Task OnReadCalendarList()
@@ -227,7 +227,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             return await Task.Factory.StartNew(CanMoveToNextPageOnDispatcher);
         }
 
-        private bool CanMoveToNextPage_()
+        private bool CanMoveToNextPageImpl()
         {
             // Hidden first so a later failure shows the status panel again, raising a fresh change
             // notification.
@@ -237,7 +237,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
             {
                 // A new timeline can only be created after a successful sign-in; without
                 // credentials the wizard stays on this page.
-                if (_googleService == null)
+                if (_userCredential == null)
                     return false;
 
                 timeline = (GoogleCalendarTimeline)_timelineFactory.Create(GoogleCalendarLoaderPlugin.TimelineTypeName, string.Empty);
