@@ -130,9 +130,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
     public override void OnViewLoaded(bool isReloaded)
     {
       base.OnViewLoaded(isReloaded);
-      List<OutlookCalendarModelItem> list = OutlookCalendarImporter.GetAllCalendarFolders()
-        .Select(f => new OutlookCalendarModelItem() { OutlookCalendarFolder = f }).ToList<OutlookCalendarModelItem>();
-      this.OutlookCalendars = list;
+      this.OutlookCalendars = OutlookCalendarImporter.GetAllCalendarFolders()
+        .Select(f => new OutlookCalendarModelItem() { OutlookCalendarFolder = f }).ToList();
       // With only one calendar available it is preselected, so the user can finish without ticking
       // anything.
       if (this.OutlookCalendars.Count == 1)
@@ -141,7 +140,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
       {
         this.OutlookCalendars.Where(this.IsCalendarInEditedTimeline).Each(o => o.IsChecked = true);
         // A timeline with no display name shows the default label text instead of an empty title.
-        this.Title = (!string.IsNullOrEmpty(this.State.EditedTimeline.DisplayName) ? 0 : 1) != 0 ? Translation.Current["UI_ParseFromOutlookCalendar_LabelTextBlock"] : this.State.EditedTimeline.DisplayName;
+        this.Title = string.IsNullOrEmpty(this.State.EditedTimeline.DisplayName) ? Translation.Current["UI_ParseFromOutlookCalendar_LabelTextBlock"] : this.State.EditedTimeline.DisplayName;
         this.UpdateInterval = this.State.EditedTimeline.UpdateInterval.TotalSeconds.ToString();
         // Editing assumes the timeline in the state is an OutlookCalendarTimeline; any other type
         // throws here.
@@ -163,10 +162,10 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
     {
             // On edit, a calendar that was already in the timeline keeps its stored colour; new
             // calendars, and all calendars in a new timeline, get the default RGB 29,109,185.
-            OutlookCalendar outlookCalendar = ((OutlookCalendarTimeline) this.State.EditedTimeline)?.OutlookCalendars.SingleOrDefault((OutlookCalendar a) => a.OutlookCalendarId == calendarId);
+            OutlookCalendar outlookCalendar = ((OutlookCalendarTimeline) this.State.EditedTimeline)?.OutlookCalendars.SingleOrDefault(a => a.OutlookCalendarId == calendarId);
             if (outlookCalendar != null)
               return outlookCalendar.Color;
-            return ColorHelper.RgbValuesToColor((byte) 29, (byte) 109, (byte) 185);
+            return ColorHelper.RgbValuesToColor(29, 109, 185);
     }
 
     private bool IsCalendarInEditedTimeline(OutlookCalendarModelItem item)
@@ -197,7 +196,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
           Name = a.OutlookCalendarFolder.Name,
           OutlookCalendarId = a.OutlookCalendarFolder.Id,
           Color = this.GetColor(a.OutlookCalendarFolder.Id)
-        }).ToList<OutlookCalendar>();
+        }).ToList();
         // Saving requires at least one checked calendar; returning false keeps the wizard on this
         // page and shows the connection status.
         if (outlookCalendarList.Count == 0)
@@ -217,7 +216,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         timeline.DisplayName = !string.IsNullOrEmpty(this.Title) ? this.Title : Translation.Current["Timelines_CalendarItems"];
         // UpdateInterval is in seconds, so "60" becomes a one-minute TimeSpan. The empty-string
         // branch is a fallback, since TryCompletePage has already normalised the text.
-        timeline.UpdateInterval = TimeSpan.FromSeconds((!string.IsNullOrEmpty(this.UpdateInterval) ? 0 : 1) != 0 ? (double) 30 : (double) int.Parse(this.UpdateInterval));
+        timeline.UpdateInterval = TimeSpan.FromSeconds(string.IsNullOrEmpty(this.UpdateInterval) ? 30 : int.Parse(this.UpdateInterval));
         timeline.SourceAddress = "";
         timeline.OutlookCalendars = outlookCalendarList;
         timeline.UseCategories = this.UseCategories;
@@ -227,15 +226,15 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
         OutlookCalendarImporter.GetEvents(
           outlookCalendarList,
           this.UseCategories,
-          () => this._timelineEntityFactory.Create<Group>((Timeline) timeline),
-          () => this._timelineEntityFactory.Create<Activity>((Timeline) timeline),
+          () => this._timelineEntityFactory.Create<Group>(timeline),
+          () => this._timelineEntityFactory.Create<Activity>(timeline),
           Clock.Now().Date,
           Clock.Now().AddDays(1).Date,
           this._globalAppSettings.GetSnapshot(null, false).GetDayStartShiftAsTimeSpan());
         if (this.State.EditedTimeline == null)
-          this.State.AddTimeline((Timeline) timeline);
+          this.State.AddTimeline(timeline);
         else
-          this.State.UpdateTimeline((Timeline) timeline);
+          this.State.UpdateTimeline(timeline);
       }
       catch (Exception ex)
       {
@@ -247,7 +246,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar.Wizard
       return true;
     }
 
-    public override WizardModel<TimelineEditorWizardState> GetNextPage() => (WizardModel<TimelineEditorWizardState>) null;
+    public override WizardModel<TimelineEditorWizardState> GetNextPage() => null;
 
     /// <summary>
     /// This is the final wizard page, so there is no next page and completing it saves the
