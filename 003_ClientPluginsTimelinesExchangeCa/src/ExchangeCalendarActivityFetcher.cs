@@ -22,20 +22,20 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 		private readonly ITimelineEntityFactory timelineEntityFactory;
 		private readonly Office365Credentials credentials;
 		private readonly Office365CalendarService office365CalenderService;
-		private readonly IPE iIpe;
+		private readonly IPE ipe;
 		private readonly GlobalAppSettings globalAppSettings;
 
 		public ExchangeCalendarActivityFetcher(
 			ITimelineEntityFactory timelineEntityFactory,
 			Office365Credentials credentials,
 			Office365CalendarService office365CalenderService,
-			IPE iIpe,
+			IPE ipe,
 			GlobalAppSettings globalAppSettings)
 		{
 			this.timelineEntityFactory = timelineEntityFactory;
 			this.credentials = credentials;
 			this.office365CalenderService = office365CalenderService;
-			this.iIpe = iIpe;
+			this.ipe = ipe;
 			this.globalAppSettings = globalAppSettings;
 		}
 
@@ -121,7 +121,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 					activity.Group = group;
 
 					// Characterize activity
-					iIpe.CharacterizeActivity(activity);
+					ipe.CharacterizeActivity(activity);
 
 					activities.Add(activity);
 				}

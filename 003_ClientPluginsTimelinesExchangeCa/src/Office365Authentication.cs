@@ -12,9 +12,9 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
   public class Office365Authentication
   {
     /// <summary>
-    /// Application data
+    /// The shared credentials
     /// </summary>
-    private readonly Office365Credentials appData;
+    private readonly Office365Credentials credentials;
     private byte[] MSAL_Cache;
 
     private const string AdalCacheKey = "MsalV3";
@@ -24,7 +24,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
     /// </summary>
     public Office365Authentication(Office365Credentials globalCredentials)
     {
-      appData = globalCredentials;
+      credentials = globalCredentials;
     }
 
     /// <summary>
@@ -37,7 +37,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                                                            .Build();
       // Only the after-access hook is set here, so the interactive login starts from an empty
       // cache, and whatever it writes is captured into MSAL_Cache.
-      pca.UserTokenCache.SetAfterAccess(AdalCacheCallback2);
+      pca.UserTokenCache.SetAfterAccess(AfterCacheAccess);
 
       string[] scopes = new string[] { @"https://outlook.office.com/mail.read" };
 
@@ -45,7 +45,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
       // MSAL_Cache holds the bytes serialized by the after-access hook during ExecuteAsync, so it
       // must be read only after the await.
-      appData.SetGlobalCredentials(result, MSAL_Cache, "");
+      credentials.SetGlobalCredentials(result, MSAL_Cache, "");
     }
 
     public async Task RefreshTokenSilentlyAsync(bool shouldAuthenticate)
@@ -56,7 +56,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
         // Load the stored cache before either path, so the cache callbacks read the user's saved
         // tokens and any interactive login starts from them.
-        MSAL_Cache = appData.SerializedTokenCache;
+        MSAL_Cache = credentials.SerializedTokenCache;
         if (shouldAuthenticate)
         {
           await AuthenticateAsync().ConfigureAwait(false);
@@ -69,17 +69,17 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
           .Build();
         // The before-access hook loads the stored bytes every time MSAL reads the cache, so the
         // accounts and refresh tokens come from the saved cache.
-        pca.UserTokenCache.SetBeforeAccess(AdalCacheCallback);
+        pca.UserTokenCache.SetBeforeAccess(BeforeCacheAccess);
 
         var accounts = await pca.GetAccountsAsync().ConfigureAwait(false);
-        pca.UserTokenCache.SetAfterAccess(AdalCacheCallback2);
+        pca.UserTokenCache.SetAfterAccess(AfterCacheAccess);
         string[] scopes = new string[] { @"https://outlook.office.com/mail.read" };
 
         // With no cached account, FirstOrDefault returns null. MSAL then throws
         // MsalUiRequiredException and the user is sent to an interactive login.
         AuthenticationResult result = await pca.AcquireTokenSilent(scopes, accounts.FirstOrDefault()).ExecuteAsync();
 
-        appData.SetGlobalCredentials(result, MSAL_Cache, "");
+        credentials.SetGlobalCredentials(result, MSAL_Cache, "");
 
         return;
       }
@@ -97,7 +97,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
       }
     }
 
-    private void AdalCacheCallback(TokenCacheNotificationArgs tokenCacheNotificationArgs)
+    private void BeforeCacheAccess(TokenCacheNotificationArgs tokenCacheNotificationArgs)
     {
       if (MSAL_Cache != null)
       {
@@ -124,7 +124,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
       }
     }
 
-    private void AdalCacheCallback2(TokenCacheNotificationArgs tokenCacheNotificationArgs)
+    private void AfterCacheAccess(TokenCacheNotificationArgs tokenCacheNotificationArgs)
     {
       // The cache is captured only after a write, so a read-only access keeps the bytes that were
       // loaded.

@@ -41,7 +41,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             // The channel is closed once the items are read, or aborted when the call failed.
             try
             {
-                var items = GetCalendarItems2(client, view);
+                var items = FindCalendarItems(client, view);
                 client.Close();
                 return items;
             }
@@ -52,7 +52,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
             }
         }
 
-        private static IEnumerable<CalendarItemType> GetCalendarItems2(ExchangeServicePortTypeClient client, CalendarViewType view)
+        private static IEnumerable<CalendarItemType> FindCalendarItems(ExchangeServicePortTypeClient client, CalendarViewType view)
         {
             var request = new FindItemType();
             // Shallow lists only items directly in the calendar folder, not in its subfolders.
